@@ -11,9 +11,9 @@ internal class Program
         // The project name comes from the first argument, or else from the current directory's
         // name; a trailing ".csproj" is removed from either.
         var projName = args.Length==0 ? System.Environment.CurrentDirectory.AsDirectoryInfo().Name.RemoveLast(".csproj"): args[0].RemoveLast(".csproj");
-        // Names starting with "src" lose their first four characters, so "src\Foo" or "src/Foo"
-        // becomes "Foo".
-        if (projName.StartsWith("src"))projName = projName[4..];
+        // Names starting with "src\" or "src/" lose those four characters, so "src\Foo" or
+        // "src/Foo" becomes "Foo".
+        if (projName.StartsWith(@"src\")||projName.StartsWith("src/"))projName = projName[4..];
         // Candidates are tried in this order: the current directory, a "Foo" subfolder, then
         // "src\Foo"; the first one that exists wins.
         var targetCsprojFullNames =new[] { $"{projName}.csproj", $@"{projName}\{projName}.csproj",$@"src\{projName}\{projName}.csproj"};
@@ -27,7 +27,7 @@ internal class Program
             {
                 // Only the first existing candidate is offered. Any answer other than "y" or an
                 // empty reply ends the program without trying the later candidates.
-                var r = ConsoleHelper.ReadLine($"[Readme Update] Update dependences projects of [{targetCsprojFullName}] (Y/n)?").ToLower();
+                var r = ConsoleHelper.ReadLine($"[Readme Update] Update dependences projects of [{targetCsprojFullName}] (Y/n)?")?.ToLower();
                 if (r=="y"||r=="")
                 {
                     foundCsproj = true;
@@ -112,11 +112,12 @@ internal class Program
                     if (isWhatsNewSection)
                     {
                         // The first "- x.y..." line after the "What's new" heading counts as the
-                        // newest version. With a "1.4.2(" prefix, the new entry reads "1.5.0".
+                        // newest version. With a "1.4.2(" prefix, the new entry reads "1.5.0"; a
+                        // line with no "(" is read to its end.
                         if (txt.StartsWith("- ") && txt.Contains('.'))
                         {
                             var index = txt.IndexOf("(");
-                            var verStr = txt.Substring(2, index - 2);
+                            var verStr = index < 0 ? txt[2..] : txt.Substring(2, index - 2);
                             var vers = verStr.Split('.');
                             // With fewer than three version parts, the method returns before
                             // writing, so the file is left as it was.

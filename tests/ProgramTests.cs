@@ -28,7 +28,7 @@ public class ProgramTests : IDisposable
     private string Run(string directory, string answer, params string[] args)
     {
         var output = new StringWriter();
-        Console.SetIn(new StringReader(answer + "\n"));
+        Console.SetIn(new StringReader(answer == null ? "" : answer + "\n"));
         Console.SetOut(output);
         Environment.CurrentDirectory = directory;
         Assembly.Load("ReadmeUpdate").EntryPoint.Invoke(null, [args]);
@@ -92,6 +92,10 @@ public class ProgramTests : IDisposable
         Assert.Contains("of [Foo.csproj] (Y/n)?", output);
         Assert.DoesNotContain("depends on", output);
         Assert.Equal(before, Readme("Bar"));
+
+        Run(Path.Combine(root, "src", "Foo"), null);
+
+        Assert.Equal(before, Readme("Bar"));
     }
 
     [Fact]
@@ -115,6 +119,8 @@ public class ProgramTests : IDisposable
         Project("Short", "2.1", "Foo");
         Project("NoReadme", null, "Foo");
         Project("Behind", "1.0.0", "NoReadme");
+        Project("Plain", "1.4.2", "Foo");
+        File.WriteAllText(Path.Combine(root, "src", "Plain", "README.md"), Readme("Plain").Replace("(2020.1.1):", ""));
         var shortBefore = Readme("Short");
         var behindBefore = Readme("Behind");
 
@@ -127,5 +133,6 @@ public class ProgramTests : IDisposable
         Assert.Contains("[NoReadme.csproj] depends on [Foo.csproj]", output);
         Assert.DoesNotContain("[Behind.csproj]", output);
         Assert.Equal(behindBefore, Readme("Behind"));
+        Assert.Contains($"- 1.5.0({Today}):\r\n  - *Update Dependences.\n- 1.4.2\n", Readme("Plain"));
     }
 }
