@@ -100,7 +100,7 @@ internal class Program
             }
             var lastLines = new List<string>();
             bool isWhatsNewSection = false;
-            string whastNewSectionFlag = "What's new";
+            string whatsNewSectionFlag = "What's new";
             bool isNumberUpdated = false;
             foreach (var line in readmeFile.ReadLines())
             {
@@ -108,7 +108,7 @@ internal class Program
                 var i = line.Item2;
                 if (isNumberUpdated == false)
                 {
-                    if (txt.Contains(whastNewSectionFlag)) isWhatsNewSection = true;
+                    if (txt.Contains(whatsNewSectionFlag)) isWhatsNewSection = true;
                     if (isWhatsNewSection)
                     {
                         // The first "- x.y..." line after the "What's new" heading counts as the
