@@ -17,7 +17,7 @@ internal class Program
         // Candidates are tried in this order: the current directory, a "Foo" subfolder, then
         // "src\Foo"; the first one that exists wins.
         var targetCsprojFullNames =new[] { $"{projName}.csproj", $@"{projName}\{projName}.csproj",$@"src\{projName}\{projName}.csproj"};
-        var pendingRemoveCSproj = new List<string>();
+        var missingCsprojFullNames = new List<string>();
         System.IO.FileInfo targetCsprojFileInfo=null;
         bool foundCsproj = false;
         foreach ( var targetCsprojFullName in targetCsprojFullNames)
@@ -38,14 +38,14 @@ internal class Program
                     return;
                 }
             }
-            pendingRemoveCSproj.Add(targetCsprojFileInfo.FullName);
+            missingCsprojFullNames.Add(targetCsprojFileInfo.FullName);
 
         }
         if (!foundCsproj)
         {
-            foreach ( var @csproj in pendingRemoveCSproj)
+            foreach ( var csproj in missingCsprojFullNames)
         {
-                System.Console.WriteLine($"[Readme Update] [{@csproj}] not found!");
+                System.Console.WriteLine($"[Readme Update] [{csproj}] not found!");
         }
             return;
         }
@@ -105,7 +105,6 @@ internal class Program
             foreach (var line in readmeFile.ReadLines())
             {
                 var txt = line.Item1;
-                var i = line.Item2;
                 if (isNumberUpdated == false)
                 {
                     if (txt.Contains(whatsNewSectionFlag)) isWhatsNewSection = true;
